@@ -1,0 +1,70 @@
+using System.Xml;
+using Xom.Attributes;
+
+namespace Xom.Utilities
+{
+	public static class XmlUtility
+	{
+		/// <summary>
+		/// Depth-first search of descendants, never the root itself; the first match in document
+		/// order wins.
+		/// </summary>
+		public static XmlNode GetNodeByName(XmlNode rootNode, string name, bool toLowerCase)
+		{
+			// Lower-casing uses the current culture.
+			if (toLowerCase) name = name.ToLower();
+
+			foreach (XmlNode xmlNode in rootNode.ChildNodes)
+			{
+				var nodeName = xmlNode.Name;
+				if (toLowerCase) nodeName = nodeName.ToLower();
+				if (nodeName == name) return xmlNode;
+
+				foreach (XmlNode childNode in xmlNode.ChildNodes)
+				{
+					var name2 = childNode.Name;
+					if (toLowerCase) name2 = name2.ToLower();
+					if (name2 == name) return childNode;
+
+					var xmlNode1 = GetNodeByName(childNode, name, toLowerCase);
+					if (xmlNode1 != null) return xmlNode1;
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Checks the root's own attributes first, then recurses into children, so a deeper
+		/// attribute with the same name can match.
+		/// </summary>
+		public static XmlNode GetAttributeByName(XmlNode rootNode, string name, bool toLowerCase)
+		{
+			if (toLowerCase) name = name.ToLower();
+
+			if (rootNode.Attributes != null)
+			{
+				foreach (XmlAttribute xmlAttribute in rootNode.Attributes)
+				{
+					var attributeName = xmlAttribute.Name;
+					if (toLowerCase) attributeName = attributeName.ToLower();
+					if (attributeName == name) return xmlAttribute;
+				}
+			}
+			foreach (XmlNode childNode in rootNode.ChildNodes)
+			{
+				var xmlNode = GetAttributeByName(childNode, name, toLowerCase);
+				if (xmlNode != null) return xmlNode;
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Never lower-cases when called from the engine, so names must match exactly.
+		/// </summary>
+		public static XmlNode GetElementByName(XmlNode rootNode, XomBinding binding, bool toLowerCase)
+		{
+			if (binding.IsAttribute) return GetAttributeByName(rootNode, binding.XmlName, toLowerCase);
+			return GetNodeByName(rootNode, binding.XmlName, toLowerCase);
+		}
+	}
+}
