@@ -231,8 +231,10 @@ namespace Xom.Engine
 				// A nested object is rebuilt as a fresh subtree and swapped in for the old node.
 				var newElementNode = CreateNewXmlElementFromObject(newValue as IXomElement, ((XomNode<XmlNode>) element.RootNode).Value.OwnerDocument, propertyBinding.XmlName);
 				((XomNode<XmlNode>) element.RootNode).Value.ReplaceChild(newElementNode, xmlNode);
+				xmlNode = newElementNode;
 			}
 			else xmlNode.InnerText = ConvertObjectValueToString(newValue);
+			((IXomPropertyInfo<XmlNode>) element.Properties[propertyChangedEventArgs.PropertyName]).Node.Value = xmlNode;
 			RaiseXmlContentChanged(((XomNode<XmlNode>) element.RootNode).Value.OwnerDocument);
 		}
 
@@ -285,10 +287,6 @@ namespace Xom.Engine
 
 				if (previousAttribute == null) ((XomNode<XmlNode>)element.RootNode).Value.Attributes.Append(newNode as XmlAttribute);
 				else ((XomNode<XmlNode>)element.RootNode).Value.Attributes.InsertBefore(newNode as XmlAttribute, previousAttribute);
-			}
-			else if (mappedProperty.ObjectType == null)
-			{
-				newNode = CreateNewXmlElementFromObject(element, document, mappedProperty.XmlName);
 			}
 			else
 			{

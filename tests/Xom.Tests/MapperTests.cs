@@ -13,8 +13,8 @@ namespace Xom.Tests
     public class MapperTests
     {
         public const string Xml = "<library name=\"City\"><address city=\"Bath\">Main St</address>"
-            + "<book isbn=\"1\" lent=\"true\" genre=\"Poetry\"><title>Emma</title><year>1815</year></book>"
-            + "<book><title>Odes</title><note>n</note></book></library>";
+            + "<book isbn=\"1\" lent=\"true\" genre=\"Novel\"><title>Emma</title><year>1815</year></book>"
+            + "<book genre=\"Poetry\"><title>Odes</title><note>n</note></book></library>";
 
         public static Library Parse(string xml = Xml)
         {
@@ -31,9 +31,9 @@ namespace Xom.Tests
             Assert.Equal("Main St", library.Address.Text);
             Assert.Equal(2, library.Books.Count);
             var emma = library.Books[0];
-            Assert.Equal(("1", true, Genre.Poetry, "Emma", 1815, null), (emma.Isbn, emma.Lent, emma.Genre, emma.Title, emma.Year, emma.Note));
+            Assert.Equal(("1", true, Genre.Novel, "Emma", 1815, null), (emma.Isbn, emma.Lent, emma.Genre, emma.Title, emma.Year, emma.Note));
             var odes = library.Books[1];
-            Assert.Equal((null, false, null, "Odes", null, "n"), (odes.Isbn, odes.Lent, odes.Genre, odes.Title, odes.Year, odes.Note));
+            Assert.Equal((null, false, Genre.Poetry, "Odes", null, "n"), (odes.Isbn, odes.Lent, odes.Genre, odes.Title, odes.Year, odes.Note));
         }
 
         [Fact]
