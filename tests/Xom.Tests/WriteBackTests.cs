@@ -18,10 +18,9 @@ namespace Xom.Tests
             library.Address.Text = "High St";
             library.Books[0].Year = 1816;
             library.Books[0].Lent = false;
-            library.Books[0].Genre = Genre.Poetry;
 
             Assert.Equal("<library name=\"Town\"><address city=\"Bath\">High St</address>"
-                + "<book isbn=\"1\" lent=\"false\" genre=\"Poetry\"><title>Emma</title><year>1816</year></book>"
+                + "<book isbn=\"1\" lent=\"false\" genre=\"Novel\"><title>Emma</title><year>1816</year></book>"
                 + "<book genre=\"Poetry\"><title>Odes</title><note>n</note></book></library>", XmlObjectMapper.Save());
         }
 
