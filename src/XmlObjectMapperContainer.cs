@@ -77,6 +77,7 @@ namespace Xom
         private void CreateXmlDocumentEngine()
         {
             _xmlDocumentEngine = new XmlDocumentEngine();
+            _xDocumentEngine = null;
         }
     }
 }

@@ -142,16 +142,20 @@ namespace Xom.Engine
 
 			if (index >= collection.Count - 1)
 			{
-				((XomNode<XmlNode>) parent.RootNode).Value.AppendChild(xmlNode);
+				// A trailing item is appended beside the item before it, which may sit in a
+				// wrapping element; the first item goes under the parent's own node.
+				var previousNode = index > 0 ? collection[index - 1] as IXomElement : null;
+				var container = previousNode == null ? ((XomNode<XmlNode>) parent.RootNode).Value : ((XomNode<XmlNode>) previousNode.RootNode).Value.ParentNode;
+				container.AppendChild(xmlNode);
 			}
 			else
 			{
 				// The new item's node is placed before the node of the item following it in the
-				// list; a trailing item is appended.
+				// list.
 				var nextNode = collection[index + 1] as IXomElement;
 				if (nextNode == null || nextNode.RootNode == null) return;
 
-				((XomNode<XmlNode>) parent.RootNode).Value.InsertBefore(xmlNode, ((XomNode<XmlNode>) nextNode.RootNode).Value);
+				((XomNode<XmlNode>) nextNode.RootNode).Value.ParentNode.InsertBefore(xmlNode, ((XomNode<XmlNode>) nextNode.RootNode).Value);
 			}
 
 			RaiseXmlContentChanged(((XomNode<XmlNode>) parent.RootNode).Value.OwnerDocument);
@@ -162,7 +166,7 @@ namespace Xom.Engine
 			if (element == null || element.RootNode == null) return;
 			if (parent == null || parent.RootNode == null) return;
 
-			((XomNode<XmlNode>) parent.RootNode).Value.RemoveChild(((XomNode<XmlNode>) element.RootNode).Value);
+			((XomNode<XmlNode>) element.RootNode).Value.ParentNode.RemoveChild(((XomNode<XmlNode>) element.RootNode).Value);
 			RaiseXmlContentChanged(((XomNode<XmlNode>) parent.RootNode).Value.OwnerDocument);
 		}
 
@@ -215,7 +219,7 @@ namespace Xom.Engine
 				if (string.IsNullOrEmpty(propertyBinding.XmlName)) return;
 
 				if (propertyBinding.IsAttribute) ((XomNode<XmlNode>) element.RootNode).Value.Attributes.Remove(xmlNode as XmlAttribute);
-				else ((XomNode<XmlNode>) element.RootNode).Value.RemoveChild(xmlNode);
+				else xmlNode.ParentNode.RemoveChild(xmlNode);
 
 				((IXomPropertyInfo<XmlNode>) element.Properties[propertyChangedEventArgs.PropertyName]).Node.Value = null;
 				RaiseXmlContentChanged(((XomNode<XmlNode>) element.RootNode).Value.OwnerDocument);
@@ -230,7 +234,7 @@ namespace Xom.Engine
 			{
 				// A nested object is rebuilt as a fresh subtree and swapped in for the old node.
 				var newElementNode = CreateNewXmlElementFromObject(newValue as IXomElement, ((XomNode<XmlNode>) element.RootNode).Value.OwnerDocument, propertyBinding.XmlName);
-				((XomNode<XmlNode>) element.RootNode).Value.ReplaceChild(newElementNode, xmlNode);
+				xmlNode.ParentNode.ReplaceChild(newElementNode, xmlNode);
 				xmlNode = newElementNode;
 			}
 			else xmlNode.InnerText = ConvertObjectValueToString(newValue);
@@ -358,6 +362,17 @@ namespace Xom.Engine
 					newNode = document.CreateNode(XmlNodeType.Element, mappedProperty.Binding.XmlName, null);
 					if (!string.IsNullOrEmpty(strValue)) newNode.InnerText = ConvertObjectValueToString(propertyValue);
 					root.AppendChild(newNode);
+				}
+				else if (propertyValue is IList)
+				{
+					//
+					// Create a node for each list item
+					//
+
+					foreach (var item in (IList) propertyValue)
+					{
+						root.AppendChild(CreateNewXmlElementFromObject(item as IXomElement, document, mappedProperty.Binding.XmlName));
+					}
 				}
 				else
 				{

@@ -86,5 +86,16 @@ namespace Xom.Tests
         public int? Year { get => _year; set => Set(ref _year, value); }
         [XomBinding("note", false, false, 5)]
         public string Note { get => _note; set => Set(ref _note, value); }
+        [XomBinding("author", false, false, 6, typeof(Author))]
+        public ObservableCollection<Author> Authors { get; }
+
+        public Book() { Authors = List<Author>(nameof(Authors)); }
+    }
+
+    public class Author : Model
+    {
+        private string _name;
+        [XomBinding("", false, false, 0)]
+        public string Name { get => _name; set => Set(ref _name, value); }
     }
 }

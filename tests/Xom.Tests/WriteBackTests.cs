@@ -36,6 +36,26 @@ namespace Xom.Tests
                 + "<book lent=\"false\"><title>C</title><year>3</year></book></library>", XmlObjectMapper.Save());
             library.Books[0].Title = "A2";
             Assert.Contains("<title>A2</title>", XmlObjectMapper.Save());
+
+            var book = new Book { Title = "D" };
+            book.Authors.Add(new Author { Name = "Ann" });
+            library.Books.Add(book);
+            book.Authors.Add(new Author { Name = "Bo" });
+            Assert.EndsWith("<book lent=\"false\"><title>D</title><author>Ann</author><author>Bo</author></book></library>", XmlObjectMapper.Save());
+        }
+
+        [Fact]
+        public void ChangesReachNodesFoundInsideAWrappingElement()
+        {
+            var library = MapperTests.Parse("<library><branch><address city=\"Bath\"/><book><title>B</title></book></branch></library>");
+            library.Books.Add(new Book { Title = "C" });
+            library.Books.Insert(0, new Book { Title = "A" });
+            library.Books.RemoveAt(1);
+            library.Address = new Address { City = "York" };
+            library.Address = null;
+
+            Assert.Equal("<library><branch><book lent=\"false\"><title>A</title></book>"
+                + "<book lent=\"false\"><title>C</title></book></branch></library>", XmlObjectMapper.Save());
         }
 
         [Fact]
