@@ -287,18 +287,18 @@ namespace Xom.Engine
 			if (mappedProperty.IsAttribute)
 			{
 				newNode = document.CreateAttribute(mappedProperty.XmlName);
-				var previousAttribute = GetPreviousXmlAttribute(((XomNode<XmlNode>)element.RootNode).Value, element.GetType(), mappedProperty);
+				var nextAttribute = GetNextXmlAttribute(((XomNode<XmlNode>)element.RootNode).Value, element.GetType(), mappedProperty);
 
-				if (previousAttribute == null) ((XomNode<XmlNode>)element.RootNode).Value.Attributes.Append(newNode as XmlAttribute);
-				else ((XomNode<XmlNode>)element.RootNode).Value.Attributes.InsertBefore(newNode as XmlAttribute, previousAttribute);
+				if (nextAttribute == null) ((XomNode<XmlNode>)element.RootNode).Value.Attributes.Append(newNode as XmlAttribute);
+				else ((XomNode<XmlNode>)element.RootNode).Value.Attributes.InsertBefore(newNode as XmlAttribute, nextAttribute);
 			}
 			else
 			{
 				newNode = document.CreateNode(XmlNodeType.Element, mappedProperty.XmlName, null);
-				var previousNode = GetPreviousXmlNode(((XomNode<XmlNode>) element.RootNode).Value, element.GetType(), mappedProperty);
+				var nextNode = GetNextXmlNode(((XomNode<XmlNode>) element.RootNode).Value, element.GetType(), mappedProperty);
 
-				if (previousNode == null) ((XomNode<XmlNode>)element.RootNode).Value.AppendChild(newNode);
-				else ((XomNode<XmlNode>)element.RootNode).Value.InsertBefore(newNode, previousNode);
+				if (nextNode == null) ((XomNode<XmlNode>)element.RootNode).Value.AppendChild(newNode);
+				else ((XomNode<XmlNode>)element.RootNode).Value.InsertBefore(newNode, nextNode);
 			}
 			
 
@@ -397,41 +397,41 @@ namespace Xom.Engine
 		/// Returns the first existing mapped attribute whose position comes after the binding's, to
 		/// insert before; null means append.
 		/// </summary>
-		private XmlAttribute GetPreviousXmlAttribute(XmlNode parent, Type objectType, XomBinding binding)
+		private XmlAttribute GetNextXmlAttribute(XmlNode parent, Type objectType, XomBinding binding)
 		{
 			if (parent.Attributes == null) return null;
 			if (parent.Attributes.Count == 0) return null;
 
-			IList<Tuple<int, XmlAttribute>> sortedAttributes = new List<Tuple<int, XmlAttribute>>();
-			foreach (XmlAttribute xmlNode in parent.Attributes)
+			IList<Tuple<int, XmlAttribute>> indexedAttributes = new List<Tuple<int, XmlAttribute>>();
+			foreach (XmlAttribute xmlAttribute in parent.Attributes)
 			{
-				var index = GetXmlMappingIndexByName(objectType, xmlNode.Name);
-				if(index != -1) sortedAttributes.Add(new Tuple<int, XmlAttribute>(index, xmlNode));
+				var index = GetXmlMappingIndexByName(objectType, xmlAttribute.Name);
+				if(index != -1) indexedAttributes.Add(new Tuple<int, XmlAttribute>(index, xmlAttribute));
 			}
 
 			var newElementNameIndex = GetXmlMappingIndexByName(objectType, binding.XmlName);
 
-			foreach (var tuple in sortedAttributes)
+			foreach (var tuple in indexedAttributes)
 			{
 				if (tuple.Item1 > newElementNameIndex) return tuple.Item2;
 			}
 			return null;
 		}
 
-		private XmlNode GetPreviousXmlNode(XmlNode parent, Type objectType, XomBinding binding)
+		private XmlNode GetNextXmlNode(XmlNode parent, Type objectType, XomBinding binding)
 		{
 			if (parent.ChildNodes.Count == 0) return null;
 
-			IList<Tuple<int, XmlNode>> sortedNodes = new List<Tuple<int, XmlNode>>();
+			IList<Tuple<int, XmlNode>> indexedNodes = new List<Tuple<int, XmlNode>>();
 			foreach (XmlNode xmlNode in parent.ChildNodes)
 			{
 				var index = GetXmlMappingIndexByName(objectType, xmlNode.Name);
-				if (index != -1) sortedNodes.Add(new Tuple<int, XmlNode>(index, xmlNode));
+				if (index != -1) indexedNodes.Add(new Tuple<int, XmlNode>(index, xmlNode));
 			}
 
 			var newElementNameIndex = GetXmlMappingIndexByName(objectType, binding.XmlName);
 
-			foreach (var tuple in sortedNodes)
+			foreach (var tuple in indexedNodes)
 			{
 				if (tuple.Item1 > newElementNameIndex) return tuple.Item2;
 			}
