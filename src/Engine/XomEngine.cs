@@ -136,12 +136,12 @@ namespace Xom.Engine
 		/// <summary>
 		/// Returns null when the property has no binding.
 		/// </summary>
-		protected XomBinding GetPropertyBinding(Type objectType, string properyName)
+		protected XomBinding GetPropertyBinding(Type objectType, string propertyName)
 		{
 			var propertyBindings = GetOrAddTypeProperties(objectType);
 			foreach (var mappedPropertyInfo in propertyBindings)
 			{
-				if (mappedPropertyInfo.Info.Name == properyName) return mappedPropertyInfo.Binding;
+				if (mappedPropertyInfo.Info.Name == propertyName) return mappedPropertyInfo.Binding;
 			}
 
 			return null;

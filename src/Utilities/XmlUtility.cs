@@ -22,12 +22,12 @@ namespace Xom.Utilities
 
 				foreach (XmlNode childNode in xmlNode.ChildNodes)
 				{
-					var name2 = childNode.Name;
-					if (toLowerCase) name2 = name2.ToLower();
-					if (name2 == name) return childNode;
+					var childNodeName = childNode.Name;
+					if (toLowerCase) childNodeName = childNodeName.ToLower();
+					if (childNodeName == name) return childNode;
 
-					var xmlNode1 = GetNodeByName(childNode, name, toLowerCase);
-					if (xmlNode1 != null) return xmlNode1;
+					var matchingNode = GetNodeByName(childNode, name, toLowerCase);
+					if (matchingNode != null) return matchingNode;
 				}
 			}
 			return null;
@@ -52,8 +52,8 @@ namespace Xom.Utilities
 			}
 			foreach (XmlNode childNode in rootNode.ChildNodes)
 			{
-				var xmlNode = GetAttributeByName(childNode, name, toLowerCase);
-				if (xmlNode != null) return xmlNode;
+				var matchingAttribute = GetAttributeByName(childNode, name, toLowerCase);
+				if (matchingAttribute != null) return matchingAttribute;
 			}
 			return null;
 		}
