@@ -170,7 +170,7 @@ namespace Xom.Engine
 			RaiseXmlContentChanged(((XomNode<XmlNode>) parent.RootNode).Value.OwnerDocument);
 		}
 
-	  private void OnXomElementPropertyChanged(object sender, PropertyChangedEventArgs propertyChangedEventArgs)
+		private void OnXomElementPropertyChanged(object sender, PropertyChangedEventArgs propertyChangedEventArgs)
 		{
 			var element = sender as IXomElement;
 			if (element == null) return;
@@ -256,13 +256,13 @@ namespace Xom.Engine
 			var elementCollection = (IList) propertyInfo.Info.GetValue(parent, null);
 			if (elementCollection == null) return;
 
-			foreach (var xmlNode in source.ChildNodes)
+			foreach (XmlNode xmlNode in source.ChildNodes)
 			{
-				if (((XmlNode) xmlNode).Name != propertyInfo.Binding.XmlName) continue;
+				if (xmlNode.Name != propertyInfo.Binding.XmlName) continue;
 
 				var elementNode = CreateNewXomElement(propertyInfo.Binding.ObjectType) as IXomElement;
 
-				CreateElementBinding((XmlNode) xmlNode, elementNode, propertyInfo.Binding.ObjectType);
+				CreateElementBinding(xmlNode, elementNode, propertyInfo.Binding.ObjectType);
 				elementCollection.Add(elementNode);
 			}
 		}
